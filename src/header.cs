@@ -1,0 +1,9 @@
+using System.Security.Cryptography;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Mechanical;
+using Autodesk.Revit.DB.Plumbing;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.DB.Electrical;
+using Autodesk.Revit.DB.Architecture;
+using Autodesk.Revit.UI;
+using System.Windows.Forms;
