@@ -3,7 +3,7 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.Structure;
-using FenraNex.Exporter;
+using static FenraNex.Exporter;
 using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.Collections.Generic;

@@ -1707,8 +1707,6 @@ namespace FenraNex
                             {
                                 return false;
                             }
-                            // The stream writer is not flushed before hashing, so the hash covers
-                            // whatever bytes have already reached the memory stream.
                             ms.Position = 0;
                             byte[] retVal = md5Managed.ComputeHash(ms);
                             foreach (byte b in retVal)

@@ -396,7 +396,8 @@ namespace FenraNex
             Reducer,
             Adapter,
             Tee,
-            Cross
+            Cross,
+            Union
         }
 
         public class ConnectorInfo
@@ -899,7 +900,7 @@ namespace FenraNex
             docs.Add(m_ActiveDocument);
             // Linked models are exported only for the active-view scope. The whole-model and
             // selection scopes cover the active document alone.
-            if (ElementsExportScope.ActiveView == _settings.ExportScope)
+            if (ElementsExportScope.EntireScene == _settings.ExportScope)
             {
                 if (_settings.IncludeLinkedModels)
                 {
@@ -926,7 +927,7 @@ namespace FenraNex
 
                 string progressMessageFormat = string.Empty;
                 
-                if (ElementsExportScope.Selection == _settings.ExportScope)
+                if (ElementsExportScope.SelectedElements == _settings.ExportScope)
                 {
                     progressMessageFormat = "Exporting selection (exported {0} objects)";
                 }
@@ -993,7 +994,7 @@ namespace FenraNex
         {
             FilteredElementCollector elementsToExport = null;
 
-            if (ElementsExportScope.ActiveView == exportRange)
+            if (ElementsExportScope.EntireScene == exportRange)
             {
                 // Linked documents are matched to a view by the active view's name. When no view
                 // has that name, every element of that document is collected.
@@ -1007,7 +1008,7 @@ namespace FenraNex
                     elementsToExport = new FilteredElementCollector(doc);
                 }
             }
-            else if (ElementsExportScope.Selection == exportRange)
+            else if (ElementsExportScope.SelectedElements == exportRange)
             {
                 ICollection<ElementId> selectedIds = m_ActiveUIDocument.Selection.GetElementIds();
                 // With an empty selection no collector is created, and the filter call below will

@@ -97,7 +97,7 @@ namespace FenraNex
         {
             get
             {
-                return _includeLinkedModels && ExportScope == ElementsExportScope.Scene;
+                return _includeLinkedModels && ExportScope == ElementsExportScope.EntireScene;
             }
         }
 
@@ -105,7 +105,7 @@ namespace FenraNex
         {
             get
             {
-                return _exportGrid && ExportScope == ElementsExportScope.Scene;
+                return _exportGrid && ExportScope == ElementsExportScope.EntireScene;
             }
         }
     }
