@@ -566,7 +566,7 @@ namespace FenraNex
           DialogResult = DialogResult.Cancel;
           MessageBox.Show(FenraNexResource.CANCEL_FILE_NOT_SAVED, FenraNexResource.MESSAGE_BOX_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
-
+        else
         {
           DialogResult = DialogResult.OK;
 
