@@ -213,7 +213,7 @@ namespace FenraNex
 
     private void OnButtonNoneClicked(object sender, EventArgs e)
     {
-        foreach (int index in lbCategories.CheckedIndices)
+        foreach (int index in lbCategories.CheckedIndices.Cast<int>().ToList())
             lbCategories.SetItemChecked(index, false);
     }
 
