@@ -1507,7 +1507,7 @@ namespace FenraNex
                                 if (null != bbox)
                                 {
                                     XYZ dim = elementTransform.Inverse.OfVector(bbox.Max - bbox.Min);
-                                    labelTextSize = MathUtils.FeetToMeters(dim.Y);
+                                    labelTextSize = MathUtils.FeetToMeters(Math.Abs(dim.Y));
                                 }
                                 displayName = string.Format("LABEL [{0:0.##}m]", labelTextSize.Value);
                             }
