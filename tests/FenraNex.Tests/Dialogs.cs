@@ -20,7 +20,7 @@ namespace FenraNex.Tests
     /// </summary>
     public sealed class Dialogs : IDisposable
     {
-        private readonly Timer _timer = new Timer { Interval = 10 };
+        private readonly Timer _timer = new Timer { Interval = 1 };
         private readonly HashSet<Form> _seen = new HashSet<Form>();
         private readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
 

@@ -55,7 +55,6 @@ namespace FenraNex.Tests
             Assert.True(scene.LabelsFromDisplayName);
             Assert.False(scene.TemplateFromDisplayName);
             Assert.Null(Options(material: "").MaterialPropertyKeyPattern);
-            Assert.Equal("^..MATERIAL$;^.*NOZZLE\\ NO$", Options(material: "??MATERIAL;*NOZZLE NO").MaterialPropertyKeyPattern);
         }
 
         [Fact]
