@@ -50,7 +50,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Connector> _connectors = new List<Connector>();
         public bool IsEmpty { get { return _connectors.Count == 0; } }
-        public int Size { get { return _connectors.Count; } }
         public void Insert(Connector connector) { _connectors.Add(connector); }
         public IEnumerator<Connector> GetEnumerator() { return _connectors.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

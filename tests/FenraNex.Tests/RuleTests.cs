@@ -129,14 +129,15 @@ namespace FenraNex.Tests
         {
             Dictionary<string, Category> categories;
             Document document = SampleModel.NewProject("Tanks", out categories);
-            foreach (var nozzle in new[] { XYZ.BasisX, XYZ.BasisY, XYZ.BasisX })
+            // The third tank is the first one's shape placed elsewhere.
+            foreach (var place in new[] { Tuple.Create(0.0, XYZ.BasisX), Tuple.Create(10.0, XYZ.BasisY), Tuple.Create(20.0, XYZ.BasisX) })
             {
                 Transform at = Transform.Identity;
-                at.Origin = nozzle * 10 + new XYZ(0, 0, document.GetHashCode() % 1);
+                at.Origin = new XYZ(place.Item1, 0, 0);
                 FamilyInstance tank = SampleModel.NewFamilyInstance(document, categories["GenericModel"], "Process Tank", "Tank",
-                    Transform.Identity, SampleModel.Box(new XYZ(-2, -2, 0), new XYZ(2, 2, 6), ElementId.InvalidElementId));
+                    at, SampleModel.Box(new XYZ(-2, -2, 0), new XYZ(2, 2, 6), ElementId.InvalidElementId));
                 tank.MEPModel = new MEPModel();
-                SampleModel.NewConnector(tank, tank.MEPModel.ConnectorManager, Domain.DomainPiping, nozzle * 2 + new XYZ(0, 0, 3), nozzle, 0.1);
+                SampleModel.NewConnector(tank, tank.MEPModel.ConnectorManager, Domain.DomainPiping, at.OfPoint(place.Item2 * 2 + new XYZ(0, 0, 3)), place.Item2, 0.1);
             }
             var application = new Autodesk.Revit.ApplicationServices.Application();
             application.Documents.Add(document);
