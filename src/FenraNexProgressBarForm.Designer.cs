@@ -62,6 +62,7 @@ namespace FenraNex
             // FenraNexProgressBarForm
             // 
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
+            this.Text = "FenraNex Export";
             this.ClientSize = new System.Drawing.Size(422, 108);
             this.ControlBox = false;
             this.Controls.Add(this._lblMessage);

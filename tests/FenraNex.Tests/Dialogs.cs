@@ -34,6 +34,9 @@ namespace FenraNex.Tests
         public Action<FenraNexForm> OnOptions { get; set; }
         public bool CancelProgress { get; set; }
 
+        /// <summary>Whether the progress window's client area held its whole Cancel button when it was pressed.</summary>
+        public bool ProgressCancelShown { get; private set; }
+
         /// <summary>What went wrong in the options window; it is closed then, or after a minute.</summary>
         public Exception Error { get; set; }
 
@@ -80,7 +83,9 @@ namespace FenraNex.Tests
                 else if (form is FenraNexProgressBarForm)
                 {
                     if (!CancelProgress) continue;
-                    form.Controls.OfType<Button>().Single().PerformClick();
+                    Button cancel = form.Controls.OfType<Button>().Single();
+                    ProgressCancelShown = form.ClientRectangle.Contains(cancel.Bounds);
+                    cancel.PerformClick();
                 }
                 else if (form.GetType().Name.Contains("MessageBox") || form is FenraNexAboutForm)
                 {

@@ -91,6 +91,7 @@ namespace FenraNex.Tests
             Dialogs.CancelProgress = true;
             Assert.Equal(Result.Cancelled, RunCommand(Sample(), form => Dialogs.Click(form, "_btnSave")));
 
+            Assert.True(Dialogs.ProgressCancelShown);
             Assert.Equal(FenraNexResource.CANCEL_FILE_NOT_SAVED, Dialogs.Messages.Last());
             Assert.False(File.Exists(Exported));
             Assert.Contains("Export was cancelled by user", File.ReadAllText(Exported + ".log"));
