@@ -481,9 +481,8 @@ namespace FenraNex
                             MathUtils.FeetToMeters(min.X), MathUtils.FeetToMeters(min.Y), MathUtils.FeetToMeters(min.Z)));
                         w.WriteAttributeString("dimension", string.Format("{0:0.####} {1:0.####} {2:0.####}",
                             MathUtils.FeetToMeters(dimm.X), MathUtils.FeetToMeters(dimm.Y), MathUtils.FeetToMeters(dimm.Z)));
-                        // Keys are by name, so two rooms or two spaces with the same name make
-                        // Dictionary.Add throw.
-                        _luidsMap.Add(ROOMID + areaName, _luid);
+                        // Keys are by name; a later room of the same name takes the key over.
+                        _luidsMap[ROOMID + areaName] = _luid;
                         _luid++;
                         w.WriteEndElement();
                     }
@@ -507,7 +506,7 @@ namespace FenraNex
                             MathUtils.FeetToMeters(min.X), MathUtils.FeetToMeters(min.Y), MathUtils.FeetToMeters(min.Z)));
                         w.WriteAttributeString("dimension", string.Format("{0:0.####} {1:0.####} {2:0.####}",
                             MathUtils.FeetToMeters(dimm.X), MathUtils.FeetToMeters(dimm.Y), MathUtils.FeetToMeters(dimm.Z)));
-                        _luidsMap.Add(SPACEID + areaName, _luid);
+                        _luidsMap[SPACEID + areaName] = _luid;
                         _luid++;
                         w.WriteEndElement();
                     }
@@ -1079,7 +1078,9 @@ namespace FenraNex
                             _logInfo.AppendLine(string.Format("{2}\tmissing template {0} for {1}", nestedInfo.TemplateName, DesignInfoUtils.ElementDescription(nestedInfo.Element), _luid));
                         }
                     }
-                    XmlAddInstance(w, nestedInfo, conceptual, luid, nestedInfo, info);
+                    // The group's first instance describes the template, as in XmlAddInstances,
+                    // so its pocs are the template pocs.
+                    XmlAddInstance(w, pair.Value[0], conceptual, luid, nestedInfo, info);
                 }
             }
         }
@@ -1575,8 +1576,8 @@ namespace FenraNex
         private void XmlAddCategoryBranch(XmlWriter w, List<Category> categoryPath)
         {
             string partialPath = string.Empty;
-            // parentCatLuid is only updated when a category is newly written. When an ancestor was
-            // written earlier, a new child gets the parent id of the last new one, or 0.
+            // parentCatLuid follows the path, so a new child gets the id of its parent, whether
+            // that was written now or earlier, or 0 at the root.
             long parentCatLuid = 0;
             for (int i = 0; i < categoryPath.Count; i++)
             {
@@ -1593,6 +1594,10 @@ namespace FenraNex
                     parentCatLuid = _luid;
                     _luidsMap.Add(CATEGORYID + partialPath, _luid);
                     _luid++;
+                }
+                else
+                {
+                    parentCatLuid = _luidsMap[CATEGORYID + partialPath];
                 }
             }
         }

@@ -251,11 +251,11 @@ namespace FenraNex
             {
                 get
                 { 
-                    // Colour channels are scaled by 256, so 255 maps to about 0.996, not to 1.
+                    // Colour channels are scaled by 255, so 255 maps to 1.
                     return new XYZ(
-                        (double)_color.Red / 256,
-                        (double)_color.Green / 256,
-                        (double)_color.Blue / 256);
+                        (double)_color.Red / 255,
+                        (double)_color.Green / 255,
+                        (double)_color.Blue / 255);
                 }
             }
 
@@ -839,6 +839,10 @@ namespace FenraNex
         private void GetCategoryFromElements(Document document, ElementsExportScope range, SortedDictionary<string, Category> sortedCategories)
         {
             FilteredElementCollector collector = GetFilteredElementCollector(range, document);
+            if (null == collector)
+            {
+                return;
+            }
 
             foreach (Element element in collector)
             {
@@ -914,6 +918,10 @@ namespace FenraNex
             foreach (Document doc in docs)
             {
                 FilteredElementCollector collector = GetFilteredElementCollector(_settings.ExportScope, doc);
+                if (null == collector)
+                {
+                    continue;
+                }
                 int totalCounter = collector.Count();
                 
                 if (!string.IsNullOrEmpty(doc.PathName))
@@ -1011,8 +1019,8 @@ namespace FenraNex
             else if (ElementsExportScope.SelectedElements == exportRange)
             {
                 ICollection<ElementId> selectedIds = m_ActiveUIDocument.Selection.GetElementIds();
-                // With an empty selection no collector is created, and the filter call below will
-                // throw.
+                // With an empty selection no collector is created, since Revit refuses an empty id
+                // list, and null is returned: there is nothing to export.
                 if (selectedIds.Count > 0)
                 {
                     elementsToExport = new FilteredElementCollector(doc, selectedIds);
@@ -1025,7 +1033,7 @@ namespace FenraNex
 
             // Only instance elements that are not view-specific are exported. Element types and
             // view annotations are excluded.
-            elementsToExport.WhereElementIsNotElementType().WhereElementIsViewIndependent();
+            elementsToExport?.WhereElementIsNotElementType().WhereElementIsViewIndependent();
             return elementsToExport;
         }
         #endregion // GetFilteredElementCollector
