@@ -608,7 +608,7 @@ namespace FenraNex
                         pocMain = endConnectors[0];
                         pocSecond = endConnectors[1];
                         // Connector sizes are compared by their largest extent, so a round
-                        // connector (radius) can be weighed against a rectangular one (width or
+                        // connector (diameter) can be weighed against a rectangular one (width or
                         // height). After this swap, index 0 holds the smaller end, and the
                         // reordered list is handed back through the ref parameter.
                         if (GetConnectorMaxSize(pocMain) > GetConnectorMaxSize(pocSecond))
@@ -1707,6 +1707,7 @@ namespace FenraNex
                             {
                                 return false;
                             }
+                            sw.Flush();
                             ms.Position = 0;
                             byte[] retVal = md5Managed.ComputeHash(ms);
                             foreach (byte b in retVal)
@@ -1830,7 +1831,7 @@ namespace FenraNex
             switch (connector.Shape)
             {
                 case ConnectorProfileType.Round:
-                    return connector.Radius;
+                    return connector.Radius * 2;
                 case ConnectorProfileType.Rectangular:
                     return Math.Max(connector.Width, connector.Height);
                 default:
@@ -1843,7 +1844,7 @@ namespace FenraNex
             switch (connector.Shape)
             {
                 case ConnectorProfileType.Round:
-                    return connector.Radius;
+                    return connector.Radius * 2;
                 case ConnectorProfileType.Rectangular:
                     return Math.Min(connector.Width, connector.Height);
                 default:

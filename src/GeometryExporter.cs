@@ -78,12 +78,11 @@ namespace FenraNex
         }
 
         /// <summary>
-        /// Writes the same OBJ text, without materials, and flushes the writer.
+        /// Writes the same OBJ text, without materials.
         /// </summary>
         public void ExportMeshToStream(StreamWriter writer)
         {
             WriteObj(writer, false);
-            writer.Flush();
         }
 
         public void Dispose()

@@ -185,7 +185,7 @@ namespace FenraNex
             {
                 _geometryMaterial = geometry.MaterialElement;
             }
-            nSolids = ScanGeometryObjects(exporter, doc, geometry, geometryMaterial, transform, nestedLevel, nSolids, _geometryMaterial);
+            nSolids = ScanGeometryObjects(exporter, doc, geometry, _geometryMaterial, transform, nestedLevel, nSolids, _geometryMaterial);
         }
 
         /// <summary>
