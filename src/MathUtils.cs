@@ -179,11 +179,10 @@ namespace FenraNex
         /// <param name="result">Calculation result.</param>
         public static void PlaneDotCoordinate(Plane plane, ref XYZ value, out double result)
         {
-            // The constant term is the length of the plane origin, not a signed offset along the
-            // normal. The result is therefore a signed distance only when the origin lies along
-            // the normal, on its positive side.
-            result = (plane.Normal.X * value.X) + (plane.Normal.Y * value.Y) + (plane.Normal.Z * value.Z) +
-                     plane.Origin.GetLength();
+            // The constant term D is minus the plane origin projected on the normal, so the result
+            // is the signed distance from the plane.
+            result = (plane.Normal.X * value.X) + (plane.Normal.Y * value.Y) + (plane.Normal.Z * value.Z) -
+                     Dot(plane.Normal, plane.Origin);
         }
 
         /// <summary>
@@ -426,7 +425,7 @@ namespace FenraNex
         /// <remarks>
         /// Normalises rotations so that it does not flip 180, 180, 180 and become 0, 0, 0
         /// </remarks>
-        public static void NormalizeEulerDegrees(XYZ eulerDegrees)
+        public static void NormalizeEulerDegrees(ref XYZ eulerDegrees)
         {
             double heading = Normalize(eulerDegrees.X);
             double attitude = Normalize(eulerDegrees.Y);
@@ -460,6 +459,7 @@ namespace FenraNex
             // Now normalize them.
             heading = Normalize(heading);
             bank = Normalize(bank);
+            eulerDegrees = new XYZ(heading, attitude, bank);
         }
 
         /// <summary>
@@ -560,14 +560,13 @@ namespace FenraNex
             }
             else
             {
-                // When the directions are opposite their cross product is zero, so a fixed X axis
-                // is used for the 180° turn. That axis is valid only when it is not parallel to
-                // the directions.
-                rotation = Transform.CreateRotation(Eq(angle, Math.PI) ? XYZ.BasisX : fromDirection.CrossProduct(toDirection), angle);
+                // When the directions are opposite their cross product is zero, so the 180° turn
+                // is made about an axis perpendicular to them: their cross product with Z, or with
+                // X when they lie along Z.
+                rotation = Transform.CreateRotation(Eq(angle, Math.PI) ? fromDirection.CrossProduct(AreParallel(fromDirection, XYZ.BasisZ) ? XYZ.BasisX : XYZ.BasisZ) : fromDirection.CrossProduct(toDirection), angle);
             }
-            // The translation is set after the rotation and is not rotated, so fromPosition is not
-            // kept fixed by the rotation.
-            rotation.Origin = toPosition - fromPosition;
+            // The translation takes the rotated fromPosition to toPosition.
+            rotation.Origin = toPosition - rotation.OfPoint(fromPosition);
             return rotation;
         }
 
