@@ -322,14 +322,18 @@ namespace FenraNex
                         System.Windows.Forms.CheckedListBox ctrl1 = ctrl as System.Windows.Forms.CheckedListBox;
                         // Unchecking everything first makes the loaded list replace the current
                         // checks instead of adding to them. SetItemChecked raises ItemCheck, so
-                        // _checkedCategories follows.
+                        // _checkedCategories follows; the names hidden by the name filter are
+                        // set there directly.
                         for (int i=0; i < ctrl1.Items.Count; i++) {
                             ctrl1.SetItemChecked(i, false);
                         }
+                        _checkedCategories.Clear();
 
-                        // Names not present in the list, and the empty part after the trailing
-                        // ';', match no item and are ignored.
+                        // Names not in the current scope's categories, and the empty part after
+                        // the trailing ';', match no item and are ignored.
                         foreach (String st in value.Split(';')) {
+                            if (GetCategoriesForCurrentScope().ContainsKey(st))
+                                _checkedCategories.Add(st);
                             for (int i = 0; i < ctrl1.Items.Count; i++)
                             {
                                 if (ctrl1.Items[i].ToString() == st)
@@ -379,14 +383,12 @@ namespace FenraNex
         foreach (Control ctrl in GARNOLIXDialogManager.GetAllTaggedControls(this, typeof(System.Windows.Forms.CheckedListBox)))
         {
             String tmpVal = string.Empty;
-            System.Windows.Forms.CheckedListBox ctrl1 = ctrl as System.Windows.Forms.CheckedListBox;
-            for (int i = 0; i < ctrl1.Items.Count; i++)
+            // The checked names are taken from _checkedCategories, so those hidden by the name
+            // filter are kept as well.
+            foreach (Object checkedName in _checkedCategories)
             {
-                if (ctrl1.GetItemChecked(i)) 
-                {
-                    // Every checked name is followed by ';', for example "Walls;Doors;".
-                    tmpVal += ctrl1.Items[i].ToString() + ";";
-                }
+                // Every checked name is followed by ';', for example "Walls;Doors;".
+                tmpVal += checkedName.ToString() + ";";
             }
 
             sb.AppendLine(ctrl.Tag.ToString() + "=" + tmpVal);
