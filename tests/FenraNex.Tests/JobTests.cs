@@ -167,24 +167,37 @@ namespace FenraNex.Tests
         {
             string pattern = null;
             bool exportPoc = false;
+            string[] checkedCategories = null;
             RunCommand(Sample(), form =>
             {
                 Dialogs.Find<TextBox>(form, "_txtMaterialPattern").Text = "X?MAT";
                 Dialogs.Find<CheckBox>(form, "_chkExportPoc").Checked = true;
+                // Only Walls shows under the name filter; the other checked categories are hidden.
+                Dialogs.Find<CheckBox>(form, "_chkFilterByCategory").Checked = true;
+                var filter = Dialogs.Find<TextBox>(form, "_txtCatFilter");
+                filter.Text = "Wa";
                 Dialogs.ClickMenu(form, "_ctxItemConfigSave");
                 Dialogs.Find<TextBox>(form, "_txtMaterialPattern").Text = "changed";
                 Dialogs.Find<CheckBox>(form, "_chkExportPoc").Checked = false;
+                filter.Text = string.Empty;
+                Dialogs.Find<TabControl>(form, "_tabExportOptions").SelectedIndex = 1;
+                Dialogs.Click(form, "btnCheckNone");
                 Dialogs.ClickMenu(form, "_ctxItemConfigLoad");
                 pattern = Dialogs.Find<TextBox>(form, "_txtMaterialPattern").Text;
                 exportPoc = Dialogs.Find<CheckBox>(form, "_chkExportPoc").Checked;
+                filter.Text = string.Empty;
+                checkedCategories = Dialogs.Find<CheckedListBox>(form, "lbCategories").CheckedItems.Cast<string>().ToArray();
                 Dialogs.Click(form, "_btnCancel");
             });
 
             string[] saved = File.ReadAllLines("Sample Tower.cfg");
             Assert.Contains("MATERIALOVERRIDE=X?MAT", saved);
             Assert.Contains("EXPORTPOC=1", saved);
+            Assert.Contains("PipeCurves;", saved.Single(line => line.StartsWith("CATEGORYLIST=")));
             Assert.Equal("X?MAT", pattern);
             Assert.True(exportPoc);
+            Assert.Contains("PipeCurves", checkedCategories);
+            Assert.Contains("Walls", checkedCategories);
         }
 
         private static void WriteTable(IWorkbook book, string path, params string[][] rows)

@@ -148,6 +148,70 @@ namespace FenraNex.Tests
             Assert.Equal(3, content.Descendants("instance").Count());
         }
 
+        [Fact]
+        public void SelectionScope_WithNothingSelectedExportsNothing()
+        {
+            UIApplication revit = Sample();
+            Assert.Empty(new Exporter(revit.Application, revit.ActiveUIDocument, revit.ActiveUIDocument.Document.ActiveView).ScanCategories(ElementsExportScope.SelectedElements, false));
+            Assert.Empty(Export(revit, Options(ElementsExportScope.SelectedElements)).Descendants("instance"));
+        }
+
+        [Fact]
+        public void Library_SiblingSubcategoriesSameNamedRoomsAndWallsOfOtherShape()
+        {
+            UIApplication revit = Sample();
+            Document document = revit.ActiveUIDocument.Document;
+            Category walls = document.Settings.Categories.Single(c => c.Name == "Walls");
+            // Two walls of one name, subcategory and extent, one a single face, the other two faces,
+            // and a wall in a sibling subcategory.
+            Func<double, double, Face> face = (bottom, top) => new Face(new[] { new XYZ(0, 40, bottom), new XYZ(10, 40, bottom), new XYZ(10, 40, top), new XYZ(0, 40, top) }, ElementId.InvalidElementId);
+            var whole = new GeometryElement(new[] { face(0, 10) });
+            var halves = new GeometryElement(new[] { face(0, 5), face(5, 10) });
+            var inner = new Category(new ElementId(9001), "Inner", walls);
+            document.Add(new Wall { Name = "Fence", Category = inner, Geometry = whole });
+            document.Add(new Wall { Name = "Fence", Category = inner, Geometry = halves });
+            document.Add(new Wall { Name = "Screen", Category = new Category(new ElementId(9002), "Outer", walls), Geometry = whole });
+            document.Add(new Autodesk.Revit.DB.Architecture.Room { Name = "Office", Category = document.Settings.Categories.Single(c => c.Name == "Rooms"),
+                BoundingBox = new BoundingBoxXYZ { Min = new XYZ(0, 15, 0), Max = new XYZ(15, 30, 10) } });
+
+            XDocument content = Export(revit, Options());
+            Assert.Equal(new[] { "Office", "Office", "Plant Room" }, JobTests.Names(content, "area"));
+            string wallsId = (string)content.Descendants("category").Single(c => (string)c.Attribute("name") == "Walls").Attribute("id");
+            Assert.All(content.Descendants("category").Where(c => ((string)c.Attribute("name")).EndsWith("er")), c => Assert.Equal(wallsId, (string)c.Attribute("parentid")));
+            Assert.Equal(2, JobTests.Names(content, "template").Count(name => name.StartsWith("[Inner][Fence]")));
+        }
+
+        [Fact]
+        public void MergeAssembly_NestedInstancePocsPointAtTheirTemplatePocs()
+        {
+            Dictionary<string, Category> categories;
+            Document document = SampleModel.NewProject("Tanks", out categories);
+            Func<string, double, FamilyInstance> place = (family, x) =>
+            {
+                Transform at = Transform.Identity;
+                at.Origin = new XYZ(x, 0, 0);
+                FamilyInstance instance = SampleModel.NewFamilyInstance(document, categories["GenericModel"], family, family, at,
+                    SampleModel.Box(new XYZ(-1, -1, 0), new XYZ(1, 1, 2), ElementId.InvalidElementId));
+                instance.MEPModel = new MEPModel();
+                SampleModel.NewConnector(instance, instance.MEPModel.ConnectorManager, Domain.DomainPiping, at.OfPoint(new XYZ(1, 0, 1)), XYZ.BasisX, 0.1)
+                    .Direction = FlowDirectionType.In;
+                return instance;
+            };
+            // A ladder on its own, whose template is written first, then a tank with a ladder whose connector points out.
+            place("Ladder", 0);
+            FamilyInstance tank = place("Tank", 10);
+            FamilyInstance nested = place("Ladder", 10);
+            nested.SuperComponent = tank;
+            nested.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Single().Direction = FlowDirectionType.Out;
+            var application = new Autodesk.Revit.ApplicationServices.Application();
+            application.Documents.Add(document);
+
+            XDocument content = Export(new UIApplication(application, new UIDocument(document)), Options(merge: true));
+            XElement nestedPoc = Template(content, "[Tank]").Element("instance").Descendants("poc").Single();
+            Assert.Equal((string)Template(content, "[Ladder]").Descendants("poc").Single().Attribute("id"), (string)nestedPoc.Attribute("templatepocid"));
+            Assert.Equal("out", (string)nestedPoc.Attribute("inout"));
+        }
+
         private static List<Connector> Connectors(params double[][] ends)
         {
             var owner = new FamilyInstance();
@@ -174,6 +238,14 @@ namespace FenraNex.Tests
             Assert.Equal("Tee [L1]610mm[L3]305mm[D1/D2]152.4 mm[D3]76.2 mm[A]90°[A]Center[W]false", ConceptualName(Exporter.ConceptualType.Tee, 3, Connectors(west, east, northSmall)));
             Assert.Equal("Cross [L1]610[L2]305[D1/D2]152.4 mm[D3/D4]152.4 mm[A1]90°[A2]90°[A]Center[W]false", ConceptualName(Exporter.ConceptualType.Cross, 4, Connectors(west, east, north, south)));
 
+            // A round end of 0.5 ft diameter is larger than a 0.4 x 0.3 ft rectangular end, so the rectangular end comes first.
+            List<Connector> roundToRectangle = Connectors(west, new double[] { 1, 0, 0, 1, 0, 0, 0 });
+            roundToRectangle[1].Width = 0.4;
+            roundToRectangle[1].Height = 0.3;
+            string reducer;
+            Assert.True(DesignInfoUtils.GetConceptualName(roundToRectangle[0].Owner, ref roundToRectangle, Exporter.ConceptualType.Reducer, true, 2, out reducer));
+            Assert.Equal(ConnectorProfileType.Rectangular, roundToRectangle[0].Shape);
+
             Assert.Null(ConceptualName(Exporter.ConceptualType.Pipe, 2, Connectors(west)));
             Assert.Null(ConceptualName(Exporter.ConceptualType.Elbow, 2, Connectors(west, east)));
             Assert.Null(ConceptualName(Exporter.ConceptualType.Reducer, 2, Connectors(west, east)));
@@ -182,7 +254,7 @@ namespace FenraNex.Tests
         }
 
         [Fact]
-        public void MathUtils_ClosestPointsEulerAndSizes()
+        public void MathUtils_ClosestPointsEulerPlanesTransformsAndSizes()
         {
             XYZ p1, p2;
             Assert.True(MathUtils.ClosestPoints(XYZ.Zero, XYZ.BasisX, new XYZ(5, 3, 2), XYZ.BasisY, out p1, out p2));
@@ -194,6 +266,18 @@ namespace FenraNex.Tests
             XYZ attitude = MathUtils.ExtractEuler(Transform.CreateRotation(XYZ.BasisX, Math.PI / 6));
             Assert.True(heading.IsAlmostEqualTo(new XYZ(90, 0, 0)));
             Assert.True(attitude.IsAlmostEqualTo(new XYZ(0, 30, 0)));
+
+            XYZ euler = new XYZ(0, 100, 0);
+            MathUtils.NormalizeEulerDegrees(ref euler);
+            Assert.True(euler.IsAlmostEqualTo(new XYZ(180, 80, 180)));
+
+            var plane = new Plane { Normal = XYZ.BasisZ, Origin = new XYZ(3, 4, 5) };
+            Assert.Equal(2, MathUtils.DistanceToPlane(new XYZ(1, 1, 7), plane), 9);
+            Assert.True(MathUtils.SnapToPlane(new XYZ(1, 1, 7), plane).IsAlmostEqualTo(new XYZ(1, 1, 5)));
+
+            Transform turn = MathUtils.GetTransformFromToPositionDirection(new XYZ(1, 2, 3), XYZ.BasisX, new XYZ(5, 5, 5), -XYZ.BasisX);
+            Assert.True(turn.OfPoint(new XYZ(1, 2, 3)).IsAlmostEqualTo(new XYZ(5, 5, 5)));
+            Assert.True(turn.OfVector(XYZ.BasisX).IsAlmostEqualTo(-XYZ.BasisX));
 
             double? cm;
             MathUtils.UnitConversion.ConvertSize("5 ft 6 in", out cm);
