@@ -882,9 +882,9 @@ namespace FenraNex
         }
 
         /// <summary>
-        /// Writes one template from its first instance. The TEMPLATEID key may already exist
-        /// because WriteNestedInstances reserves luids for nested templates before their own
-        /// template is written.
+        /// Writes one template from its first instance. The TEMPLATEID and TPOCID keys may already
+        /// exist because WriteNestedInstances reserves luids for nested templates and their pocs
+        /// before their own template is written.
         /// </summary>
         private void XmlWriteTemplate(XmlWriter w, string name, DesignObjectInfo info)
         {
@@ -994,14 +994,23 @@ namespace FenraNex
                 for (int pocIndex = 0; pocIndex < info.EndConnectors.Count; pocIndex++)
                 {
                     ConnectorInfo connInfo = info.EndConnectors[pocIndex];
+                    string pocId = string.Format("{0}{1}{2}", TPOCID, pocIndex, info.UniqueId);
+                    long pocLuid;
+                    if (_luidsMap.ContainsKey(pocId))
+                    {
+                        pocLuid = _luidsMap[pocId];
+                    }
+                    else
+                    {
+                        pocLuid = _luid;
+                        _luidsMap.Add(pocId, _luid);
+                        _luid++;
+                    }
 
                     w.WriteStartElement("poc");
-                    w.WriteAttributeString("id", _luid.ToString());
-                    XmlAddPocAttributes(w, _luid, pocIndex, systemTypeIds, info, transform, connInfo);
+                    w.WriteAttributeString("id", pocLuid.ToString());
+                    XmlAddPocAttributes(w, pocLuid, pocIndex, systemTypeIds, info, transform, connInfo);
                     w.WriteEndElement(); // poc
-
-                    _luidsMap.Add(string.Format("{0}{1}{2}", TPOCID, pocIndex, info.UniqueId), _luid);
-                    _luid++;
                 }
                 w.WriteEndElement(); // pocs
             }
@@ -1071,6 +1080,13 @@ namespace FenraNex
                                 luid = _luid;
                                 _luidsMap.Add(tempId, _luid);
                                 _luid++;
+                                // The template's pocs are reserved with it, so the instance pocs
+                                // below find them; XmlWriteTemplate reuses these keys too.
+                                for (int pocIndex = 0; pocIndex < pair.Value[0].EndConnectors.Count; pocIndex++)
+                                {
+                                    _luidsMap.Add(string.Format("{0}{1}{2}", TPOCID, pocIndex, pair.Value[0].UniqueId), _luid);
+                                    _luid++;
+                                }
                             }
                         }
                         catch

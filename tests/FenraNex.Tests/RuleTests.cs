@@ -184,6 +184,15 @@ namespace FenraNex.Tests
         [Fact]
         public void MergeAssembly_NestedInstancePocsPointAtTheirTemplatePocs()
         {
+            // The ladder's template is written before the tank's, then after it.
+            foreach (bool ladderFirst in new[] { true, false })
+            {
+                NestedLadderPocPointsAtItsTemplatePoc(ladderFirst);
+            }
+        }
+
+        private static void NestedLadderPocPointsAtItsTemplatePoc(bool ladderFirst)
+        {
             Dictionary<string, Category> categories;
             Document document = SampleModel.NewProject("Tanks", out categories);
             Func<string, double, FamilyInstance> place = (family, x) =>
@@ -197,8 +206,11 @@ namespace FenraNex.Tests
                     .Direction = FlowDirectionType.In;
                 return instance;
             };
-            // A ladder on its own, whose template is written first, then a tank with a ladder whose connector points out.
-            place("Ladder", 0);
+            // A ladder on its own, or none, then a tank with a ladder whose connector points out.
+            if (ladderFirst)
+            {
+                place("Ladder", 0);
+            }
             FamilyInstance tank = place("Tank", 10);
             FamilyInstance nested = place("Ladder", 10);
             nested.SuperComponent = tank;
@@ -209,7 +221,8 @@ namespace FenraNex.Tests
             XDocument content = Export(new UIApplication(application, new UIDocument(document)), Options(merge: true));
             XElement nestedPoc = Template(content, "[Tank]").Element("instance").Descendants("poc").Single();
             Assert.Equal((string)Template(content, "[Ladder]").Descendants("poc").Single().Attribute("id"), (string)nestedPoc.Attribute("templatepocid"));
-            Assert.Equal("out", (string)nestedPoc.Attribute("inout"));
+            // Alone, the nested ladder describes the template itself and needs no override.
+            Assert.Equal(ladderFirst ? "out" : null, (string)nestedPoc.Attribute("inout"));
         }
 
         private static List<Connector> Connectors(params double[][] ends)
