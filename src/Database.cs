@@ -41,7 +41,7 @@ namespace FenraNex
         Dictionary<string, List<DesignObjectInfo>> _templateInstanceMap;
         Dictionary<string, List<ConceptualDesignObjectInfo>> _conceptualInstanceMap;
 
-        Dictionary<string, string> _templeMD5NameMap;
+        Dictionary<string, string> _templateMD5NameMap;
 
         List<string> _libraryDataTextures;
         List<string> _libraryDataGeometries;
@@ -70,9 +70,9 @@ namespace FenraNex
             get { return _conceptualInstanceMap; }
         }
 
-        public Dictionary<string, string> TempleMD5NameMap
+        public Dictionary<string, string> TemplateMD5NameMap
         {
-            get { return _templeMD5NameMap; }
+            get { return _templateMD5NameMap; }
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace FenraNex
         public void Dispose()
         {
             _templateInstanceMap = null;
-            _templeMD5NameMap = null;
+            _templateMD5NameMap = null;
             _conceptualInstanceMap = null;
 
             _libraryDataTextures = null;
@@ -205,7 +205,7 @@ namespace FenraNex
             _luid = 0;
 
             _templateInstanceMap = new Dictionary<string, List<DesignObjectInfo>>();
-            _templeMD5NameMap = new Dictionary<string, string>();
+            _templateMD5NameMap = new Dictionary<string, string>();
             _conceptualInstanceMap = new Dictionary<string, List<ConceptualDesignObjectInfo>>();
 
             _libraryDataTextures = new List<string>();

@@ -186,7 +186,7 @@ namespace FenraNex
         }
         #endregion // MyUtility Class
 
-        #region MyMeterial Class
+        #region MyMaterial Class
         public class MyMaterial
         {
             private string _name;
@@ -382,7 +382,7 @@ namespace FenraNex
                 }
             }
         }
-        #endregion // MyMeterial Class
+        #endregion // MyMaterial Class
 
         #region DesignObjectInfo Class
         public enum ConceptualType
@@ -863,8 +863,8 @@ namespace FenraNex
             // category.
             if (element is Group)
             {
-                Group di = element as Group;
-                foreach (ElementId memberId in di.GetMemberIds())
+                Group group = element as Group;
+                foreach (ElementId memberId in group.GetMemberIds())
                 {
 		            Element member = element.Document.GetElement(memberId);
                     AddElementCategory(sortedCategories, member);
@@ -1051,7 +1051,7 @@ namespace FenraNex
             {
                 counter++;
                 // Progress is a percentage per document. For example, 50 of 200 elements gives 25.
-                _fenraNexProgressBar.ProgressValue = (int)((float)counter / (float)totalCounter * 100);
+                _fenraNexProgressBar.ProgressValue = (int)((float)counter / totalCounter * 100);
 
                 Application.DoEvents();
 
@@ -1155,17 +1155,17 @@ namespace FenraNex
             if (true == (info is ConceptualDesignObjectInfo))
             {
                 // we use ConceptualInstanceMap for generic component
-                List<ConceptualDesignObjectInfo> listConcepturalInstances;
+                List<ConceptualDesignObjectInfo> listConceptualInstances;
                 // Conceptual instances are grouped by template name only and get no per-template
                 // geometry file, because the conceptual type and its connectors describe the
                 // shape.
-                if (!_dbase.ConceptualInstanceMap.TryGetValue(info.TemplateName, out listConcepturalInstances))
+                if (!_dbase.ConceptualInstanceMap.TryGetValue(info.TemplateName, out listConceptualInstances))
                 {
 
-                    listConcepturalInstances = new List<ConceptualDesignObjectInfo>();
-                    _dbase.ConceptualInstanceMap.Add(info.TemplateName, listConcepturalInstances);
+                    listConceptualInstances = new List<ConceptualDesignObjectInfo>();
+                    _dbase.ConceptualInstanceMap.Add(info.TemplateName, listConceptualInstances);
                 }
-                listConcepturalInstances.Add(info as ConceptualDesignObjectInfo);
+                listConceptualInstances.Add(info as ConceptualDesignObjectInfo);
                 
                 // collect library from merged item
                 _dbase.CollectLibraryData(info);
@@ -1174,8 +1174,8 @@ namespace FenraNex
             {
                 // Template names produced with a hash start with "##MD5##<hash> <display name>".
                 // The hash part is dropped, and each distinct hashed name gets a readable name
-                // that is unique in TempleMD5NameMap.
-                if (info.TemplateName.StartsWith("##MD5##"))
+                // that is unique in TemplateMD5NameMap.
+                if (info.TemplateName.StartsWith(DesignInfoUtils.MD5NAMEPREFIX))
                 {
                     string oriName = info.TemplateName;
                     // Takes everything after the first space. For "##MD5##abc [Fam][Type]" this
@@ -1183,15 +1183,15 @@ namespace FenraNex
                     // -1 and Substring throw.
                     string templateName = info.TemplateName.Substring(info.TemplateName.IndexOf(' ')).Trim();
 
-                    if (0 == _dbase.TempleMD5NameMap.Count)
+                    if (0 == _dbase.TemplateMD5NameMap.Count)
                     {
-                        _dbase.TempleMD5NameMap[oriName] = templateName;
+                        _dbase.TemplateMD5NameMap[oriName] = templateName;
                     }
                     else
                     {
-                        if (_dbase.TempleMD5NameMap.ContainsKey(oriName))
+                        if (_dbase.TemplateMD5NameMap.ContainsKey(oriName))
                         {
-                            templateName = _dbase.TempleMD5NameMap[oriName];
+                            templateName = _dbase.TemplateMD5NameMap[oriName];
                         }
                         else
                         {
@@ -1201,11 +1201,11 @@ namespace FenraNex
                             // merging under one name.
                             int counter = 1;
                             string subName = templateName;
-                            while (_dbase.TempleMD5NameMap.ContainsValue(templateName))
+                            while (_dbase.TemplateMD5NameMap.ContainsValue(templateName))
                             {
                                 templateName = string.Format("{0}[{1}]", subName, counter++);
                             }
-                            _dbase.TempleMD5NameMap[oriName] = templateName;
+                            _dbase.TemplateMD5NameMap[oriName] = templateName;
                         }
                     }
                     info.TemplateName = templateName;
@@ -1240,9 +1240,7 @@ namespace FenraNex
             }
             // MERGE </ConceptualDesignObjectInfo>
 
-            int count = 1;
-            
-            // Parant/Child id
+            // Parent/Child id
             if (_settings.MergeAssembly)
             {
                 FamilyInstance element = e as FamilyInstance;
@@ -1252,7 +1250,7 @@ namespace FenraNex
                 }
             }
 
-            return count;
+            return 1;
         }
         #endregion // ExportElement
 
@@ -1457,7 +1455,7 @@ namespace FenraNex
                             // element is passed.
                             if (DesignInfoUtils.GetMD5Hash(null, endConnectors, elementTransform.Inverse, m_ViewOptions, out md5Value))
                             {
-                                displayName = string.Format("{0}{1} {2}", "##MD5##", md5Value, displayName);
+                                displayName = string.Format("{0}{1} {2}", DesignInfoUtils.MD5NAMEPREFIX, md5Value, displayName);
                                 generatedMD5 = true;
                             }
                         }
@@ -1482,7 +1480,7 @@ namespace FenraNex
 
                             if (DesignInfoUtils.GetMD5Hash(e, geoConnectors, elementTransform.Inverse, m_ViewOptions, out md5Value))
                             {
-                                displayName = string.Format("{0}{1} {2}", "##MD5##", md5Value, displayName);
+                                displayName = string.Format("{0}{1} {2}", DesignInfoUtils.MD5NAMEPREFIX, md5Value, displayName);
                                 generatedMD5 = true;
                             }
                         }
