@@ -324,22 +324,22 @@ namespace FenraNex
             if (_libraryDataCategoryIds.Count > 0)
             {
                 w.WriteStartElement("categories");
-                foreach (ElementId eineId in _libraryDataCategoryIds)
+                foreach (ElementId categoryId in _libraryDataCategoryIds)
                 {
-                    if (eineId.Equals(LABELCATEGORY))
+                    if (categoryId.Equals(LABELCATEGORY))
                     {
                         XmlAddPseudoCategory(w, LABELCATEGORYNAME);
                     }
                     else
                     {
-                        Category cat = DesignInfoUtils.FindCategoryById(doc, eineId);
+                        Category cat = DesignInfoUtils.FindCategoryById(doc, categoryId);
                         // A category id not found in the host is searched for in the linked
                         // documents, and the first match is used.
                         if (cat == null && linkedDocs.Count > 0)
                         {
                             foreach (Document linkDoc in linkedDocs)
                             {
-                                cat = DesignInfoUtils.FindCategoryById(linkDoc, eineId);
+                                cat = DesignInfoUtils.FindCategoryById(linkDoc, categoryId);
                                 if (cat != null)
                                 {
                                     break;
@@ -372,7 +372,7 @@ namespace FenraNex
                 int totalCount = _templateInstanceMap.Count;
                 float fTotalCount = totalCount;
 
-                _fenraNexProgressBar.Message = string.Format("Writing database (library, {0} objects). Please wait...", (int)fTotalCount);
+                _fenraNexProgressBar.Message = string.Format("Writing database (library, {0} objects). Please wait...", totalCount);
                 _fenraNexProgressBar.ProgressValue = 0;
 
                 w.WriteStartElement("templates");
@@ -525,18 +525,18 @@ namespace FenraNex
             bool ok = DesignInfoUtils.GetLevelsGrids(doc, out levels, out grids);
             if (ok)
             {
-                string buildingName = string.Format("{0}", designName);
+                string buildingName = designName;
                 w.WriteStartElement("building");
                 w.WriteAttributeString("id", _luid.ToString());
                 w.WriteAttributeString("name", buildingName);
 
                 // Picks the direction group whose key has the larger Y component as xGrids.
-                double encoding = grids.Keys.First().DotProduct(XYZ.BasisY);
-                double encoding2 = grids.Keys.Last().DotProduct(XYZ.BasisY);
+                double firstDirectionY = grids.Keys.First().DotProduct(XYZ.BasisY);
+                double lastDirectionY = grids.Keys.Last().DotProduct(XYZ.BasisY);
 
                 List<Grid> xGrids;
                 List<Grid> yGrids;
-                if (Math.Abs(encoding) > Math.Abs(encoding2))
+                if (Math.Abs(firstDirectionY) > Math.Abs(lastDirectionY))
                 {
                     xGrids = grids.Values.First();
                     yGrids = grids.Values.Last();
@@ -559,8 +559,8 @@ namespace FenraNex
 
                 // The box is padded by 1 m on every side. Example: if the highest level sits 30 ft
                 // (about 9.14 m) above the origin, the maximum Z is about 10.14 m.
-                double epsilon = MathUtils.MetersToFeet(1f);
-                var bboxDimm = new XYZ(epsilon, epsilon, epsilon);
+                double padding = MathUtils.MetersToFeet(1f);
+                var bboxDimm = new XYZ(padding, padding, padding);
                 var minBox = -bboxDimm;
                 var maxBox = new XYZ(xMaxLine.Origin.X, yMaxLine.Origin.Y, levels[levels.Count - 1].Elevation) + bboxDimm - origin;
 
@@ -807,7 +807,7 @@ namespace FenraNex
                 w.WriteAttributeString("traceabletype", traceableType.ToString());
             }
 
-            string subcatIds = string.Empty;
+            string materialIds = string.Empty;
 
             var materials = DesignInfoUtils.CollectConceptualMaterials(instances);
             foreach (var material in materials)
@@ -818,7 +818,7 @@ namespace FenraNex
                 try
                 {
                     luid = _luidsMap[MATERIALID + material.Name];
-                    subcatIds = subcatIds + luid.ToString() + " ";
+                    materialIds = materialIds + luid.ToString() + " ";
                 }
                 catch
                 {
@@ -826,9 +826,9 @@ namespace FenraNex
                 }
             }
 
-            subcatIds = subcatIds.Trim();
-            if (!string.IsNullOrEmpty(subcatIds))
-                w.WriteAttributeString("associatedmaterials", subcatIds);
+            materialIds = materialIds.Trim();
+            if (!string.IsNullOrEmpty(materialIds))
+                w.WriteAttributeString("associatedmaterials", materialIds);
 
             // The conceptual luid is added only after its attributes are written. Pocs below take
             // the next luids.
@@ -908,8 +908,8 @@ namespace FenraNex
             w.WriteAttributeString("guid", Utils.GuidFromString(name).ToString());
             w.WriteAttributeString("name", name);
 
-            int wtype = info.IsComponent ? 1 : 0;
-            w.WriteAttributeString("componenttype", wtype.ToString());
+            int componentType = info.IsComponent ? 1 : 0;
+            w.WriteAttributeString("componenttype", componentType.ToString());
             w.WriteAttributeString("nestedcomponent", info.ParentId != null ? "1" : "0");
 
             if (!string.IsNullOrEmpty(info.GeometryName))
@@ -1221,7 +1221,7 @@ namespace FenraNex
         /// </summary>
         private void XmlAddInstances<T>(XmlWriter w, List<T> instances, ref int instanceCount, float totalInstances) where T : DesignObjectInfo
         {
-            var refInfo = instances[0] as DesignObjectInfo;
+            DesignObjectInfo refInfo = instances[0];
             bool conceptual = false;
             long templateId = -1;
             if (refInfo is ConceptualDesignObjectInfo)
@@ -1249,9 +1249,8 @@ namespace FenraNex
                     _logInfo.AppendLine(string.Format("{2}\tmissing template {0} for {1}", refInfo.TemplateName, DesignInfoUtils.ElementDescription(refInfo.Element), _luid));
                 }
             }
-            foreach (T tObjInfo in instances)
+            foreach (DesignObjectInfo info in instances)
             {
-                DesignObjectInfo info = (DesignObjectInfo)tObjInfo;
                 // Cancellation is checked once per instance, and the exception propagates out of
                 // WriteDbase before the zip is created.
                 if (_fenraNexProgressBar.CancelProcess)
@@ -1555,13 +1554,13 @@ namespace FenraNex
                     // (SDPOCID); both keys use the owner's UniqueId and the poc index found by
                     // GetPocIndex.
                     string keyIndex = string.Format("{0}{1}{2}", IPOCID, connectedPocIndex, connInfo.ConnectedTo.Owner.UniqueId);
-                    string ssrKeyIndex = string.Format("{0}{1}{2}", SDPOCID, connectedPocIndex, connInfo.ConnectedTo.Owner.UniqueId);
+                    string sdKeyIndex = string.Format("{0}{1}{2}", SDPOCID, connectedPocIndex, connInfo.ConnectedTo.Owner.UniqueId);
                     long luid;
                     if (_luidsMap.TryGetValue(keyIndex, out luid))
                     {
                         w.WriteAttributeString("connectedtoid", luid.ToString());
                     }
-                    else if (_luidsMap.TryGetValue(ssrKeyIndex, out luid))
+                    else if (_luidsMap.TryGetValue(sdKeyIndex, out luid))
                     {
                         w.WriteAttributeString("connectedtoid", luid.ToString());
                     }
