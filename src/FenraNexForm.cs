@@ -66,16 +66,16 @@ namespace FenraNex
 
     private void OnButtonHelpClick(object sender, EventArgs e)
     {
-        string fn = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        fn = System.IO.Path.Combine(fn, "Crystal 5D Exporter for Revit.chm");
+        string helpFile = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        helpFile = System.IO.Path.Combine(helpFile, "Crystal 5D Exporter for Revit.chm");
         
-        if (!File.Exists(fn))
+        if (!File.Exists(helpFile))
         {
-            MessageBox.Show(String.Format("Help File {0} not found!", fn));
+            MessageBox.Show(String.Format("Help File {0} not found!", helpFile));
             return;
         }
 
-        Help.ShowHelp(this, @"file://" + fn);
+        Help.ShowHelp(this, @"file://" + helpFile);
     }
 
     private void _ctxItemConfigLoad_Click(object sender, EventArgs e)
@@ -92,11 +92,11 @@ namespace FenraNex
 
     private void _btnBrowseMappingTableFile_Click(object sender, EventArgs e)
     {
-        string fid = GARNOLIXDialogManager.SelectExcelFileDialog(_txtMappingTablePath.Text);
+        string excelFilePath = GARNOLIXDialogManager.SelectExcelFileDialog(_txtMappingTablePath.Text);
         // An empty result means the dialog was cancelled, and the current path is kept.
-        if (!String.IsNullOrEmpty(fid))
+        if (!String.IsNullOrEmpty(excelFilePath))
         {
-            _txtMappingTablePath.Text = fid;
+            _txtMappingTablePath.Text = excelFilePath;
         }
     }
 
@@ -270,19 +270,19 @@ namespace FenraNex
     private void LoadConfigFile() 
     {
         string initDir = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
-        string fp = m_Revit.ActiveUIDocument.Document.PathName;
-        if (!string.IsNullOrEmpty(fp))
+        string documentPath = m_Revit.ActiveUIDocument.Document.PathName;
+        if (!string.IsNullOrEmpty(documentPath))
         {
-            initDir = Path.GetFileNameWithoutExtension(fp) + FenraNexResource.CONFIG_DIALOG_DEFAULT_FILE_EXTEND;
+            initDir = Path.GetFileNameWithoutExtension(documentPath) + FenraNexResource.CONFIG_DIALOG_DEFAULT_FILE_EXTEND;
         }
 
-        String fid = GARNOLIXDialogManager.LoadConfigDialog(initDir);
-        if (string.IsNullOrEmpty(fid))
+        String configFilePath = GARNOLIXDialogManager.LoadConfigDialog(initDir);
+        if (string.IsNullOrEmpty(configFilePath))
         {
             return;
         }
 
-        foreach (String line in File.ReadAllLines(fid, Encoding.UTF8))
+        foreach (String line in File.ReadAllLines(configFilePath, Encoding.UTF8))
         {
             // A line is used only if it holds exactly one '='. A value that contains '=' is
             // skipped, and so is any line without one.
@@ -354,14 +354,14 @@ namespace FenraNex
     private void SaveConfigFile() {
         string initDir = Environment.GetFolderPath(Environment.SpecialFolder.Recent);
 
-        string fp = m_Revit.ActiveUIDocument.Document.PathName;
-        if (!string.IsNullOrEmpty(fp))
+        string documentPath = m_Revit.ActiveUIDocument.Document.PathName;
+        if (!string.IsNullOrEmpty(documentPath))
         {
-            initDir = Path.GetFileNameWithoutExtension(fp) + FenraNexResource.CONFIG_DIALOG_DEFAULT_FILE_EXTEND;
+            initDir = Path.GetFileNameWithoutExtension(documentPath) + FenraNexResource.CONFIG_DIALOG_DEFAULT_FILE_EXTEND;
         }
 
-        String fid = GARNOLIXDialogManager.SaveConfigDialog(initDir);
-        if (string.IsNullOrEmpty(fid))
+        String configFilePath = GARNOLIXDialogManager.SaveConfigDialog(initDir);
+        if (string.IsNullOrEmpty(configFilePath))
         {
             return;
         }
@@ -395,7 +395,7 @@ namespace FenraNex
         }
 
         // Written as UTF-8 to match the encoding LoadConfigFile reads with.
-        File.WriteAllText(fid, sb.ToString(), Encoding.UTF8);
+        File.WriteAllText(configFilePath, sb.ToString(), Encoding.UTF8);
     }
 
 
@@ -516,8 +516,8 @@ namespace FenraNex
           initFileName = Path.GetFileNameWithoutExtension(filepath) + (_chkExportScene.Checked ? string.Empty:"_selection") + FenraNexResource.SAVE_DIALOG_DEFAULT_FILE_EXTEND;
       }
 
-      String fid = GARNOLIXDialogManager.SaveDialog(initFileName);
-      if (!String.IsNullOrEmpty(fid))
+      String exportFilePath = GARNOLIXDialogManager.SaveDialog(initFileName);
+      if (!String.IsNullOrEmpty(exportFilePath))
       {
         ElementsExportScope currentScope = _chkExportScene.Checked ? ElementsExportScope.EntireScene : ElementsExportScope.SelectedElements;
         Dictionary<String, Autodesk.Revit.DB.Category> selectedCategories = null;
@@ -536,11 +536,11 @@ namespace FenraNex
           }
         }
         bool includeLinkedDocuments = _chkIncludeLinked.Checked;
-        bool basepointExport = _chkExportGrid.Checked;
+        bool exportGrid = _chkExportGrid.Checked;
 
         // Read excel data
         List<List<string>> mappingTableData = null;
-        int numb_columns = 0;
+        int mappingMode = 0;
 
         // A blank path means no mapping table, and mappingTableData stays null.
         if (!String.IsNullOrEmpty(_txtMappingTablePath.Text.Trim())) {
@@ -552,12 +552,12 @@ namespace FenraNex
             }
         }
 
-        Settings settings = new Settings( currentScope, basepointExport, _chkExportAsGeometry.Checked,
+        Settings settings = new Settings( currentScope, exportGrid, _chkExportAsGeometry.Checked,
             includeLinkedDocuments, false, cbPassword.Checked ? _txtPassword.Text : null, _txtMaterialPattern.Text.Trim(), _txtUtilityPattern.Text.Trim(),_txtDisplaynamePattern.Text.Trim(), _txtMetaDataKeys.Text.Trim(),
-            _chkTemplateFromDisplayName.Checked,_chkLabelsFromDisplayName.Checked,_chkForceGenericToEquipment.Checked, _chkExportPoc.Checked, _chkExportElementID.Checked, _chkMergeAssembly.Checked, mappingTableData, numb_columns, selectedCategories
+            _chkTemplateFromDisplayName.Checked,_chkLabelsFromDisplayName.Checked,_chkForceGenericToEquipment.Checked, _chkExportPoc.Checked, _chkExportElementID.Checked, _chkMergeAssembly.Checked, mappingTableData, mappingMode, selectedCategories
         );
 
-        Exporter.ExportStatus exportStatus = _exporter.ExportToFile(fid, settings);
+        Exporter.ExportStatus exportStatus = _exporter.ExportToFile(exportFilePath, settings);
         if (Exporter.ExportStatus.FAILURE == exportStatus)
         {
           DialogResult = DialogResult.Cancel;
