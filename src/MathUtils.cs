@@ -96,11 +96,11 @@ namespace FenraNex
             var a = LengthSquared(direction1);
             var b = (-direction1).DotProduct(direction2);
             var c = LengthSquared(direction2);
-            // a, b and c are the 2x2 normal-equation coefficients, and bace is the absolute value
-            // of their determinant. A value at or below Epsilon means the directions are parallel
-            // or one of them has zero length, so no unique pair of parameters exists.
-            var bace = Math.Abs(a * c - b * b);
-            if (bace > Epsilon)
+            // a, b and c are the 2x2 normal-equation coefficients, and determinant is the absolute
+            // value of their determinant. A value at or below Epsilon means the directions are
+            // parallel or one of them has zero length, so no unique pair of parameters exists.
+            var determinant = Math.Abs(a * c - b * b);
+            if (determinant > Epsilon)
             {
                 var w = position1 - position2;
                 var d = w.DotProduct(direction1);
@@ -111,8 +111,8 @@ namespace FenraNex
                 // origins.
                 T1 = (b * e) - (c * d);
                 T2 = (b * d) - (a * e);
-                T1 = T1 / bace;
-                T2 = T2 / bace;
+                T1 = T1 / determinant;
+                T2 = T2 / determinant;
                 return true;
             }
             else
@@ -257,11 +257,11 @@ namespace FenraNex
         /// <summary>
         /// Converts Meters to Feet
         /// </summary>
-        /// <param name="feetVal">value to be converted</param>
+        /// <param name="metersVal">value to be converted</param>
         /// <returns>Meters converted to Feet</returns>
-        public static double MetersToFeet(double feetVal)
+        public static double MetersToFeet(double metersVal)
         {
-            return feetVal / 0.3048;
+            return metersVal / 0.3048;
         }
 
         /// <summary>
@@ -723,13 +723,13 @@ namespace FenraNex
                 {
                     string sNominator = array[0].Trim();
                     string sDenominator = array[1].Trim();
-                    double nNPReturn = 0;
+                    double nWholeNumber = 0;
                     // A leading whole number separated by a space is added on. For example, "1
                     // 1/2" gives 1 + 1/2 = 1.5.
                     string[] sNomArray = sNominator.Split(' ');
                     if (sNomArray.Length == 2)
                     {
-                        if (!double.TryParse(sNomArray[0], out nNPReturn))
+                        if (!double.TryParse(sNomArray[0], out nWholeNumber))
                         {
                             return false;
                         }
@@ -746,7 +746,7 @@ namespace FenraNex
                         return false;
                     }
                     // A zero denominator produces infinity or NaN text, not a failure.
-                    var dReturn = nNPReturn + (nNominator / nDenominator);
+                    var dReturn = nWholeNumber + (nNominator / nDenominator);
                     sNumber = dReturn.ToString();
                     return true;
                 }
