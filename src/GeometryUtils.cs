@@ -76,8 +76,7 @@ namespace FenraNex
         private static bool ScanElementGeometry(GeometryExporter exporter, Element e, Transform toObjectSpace, Options opt)
         {
             int nSolids = 0;
-            GeometryElement geomElem = null;
-            geomElem = e.get_Geometry(opt);
+            GeometryElement geomElem = e.get_Geometry(opt);
 
             Options opt2 = null;
             if (null == geomElem)
@@ -97,7 +96,6 @@ namespace FenraNex
                     }
                 }
             }
-            nSolids = 0;
             Document doc = e.Document;
             Material singleMaterial = GetElementSingleMaterial(e);
             nSolids = ScanGeometryObjects(exporter, doc, geomElem, singleMaterial, toObjectSpace, 0, nSolids, singleMaterial);
