@@ -1293,21 +1293,21 @@ namespace FenraNex
             GetPhysicalConnectors(e, ref endConnectors, ref instanceConnectors);
 
             ConceptualType conceptualType;
-            bool genericFamilyType, conceptualIsComponent, rightCylinder;
-            int conceptualVariant;
+            bool sameSize, conceptualIsComponent, isCableTrayOrConduit;
+            int numPocs;
             DesignInfoUtils.DetectConceptualInfo(e, endConnectors,
-                out conceptualType, out genericFamilyType, out conceptualVariant, out conceptualIsComponent, out rightCylinder);
+                out conceptualType, out sameSize, out numPocs, out conceptualIsComponent, out isCableTrayOrConduit);
 
-            // rightCylinder implies endConnectors has at least one element. It is only set by
-            // DetectConceptualInfo, which was given this list, so indexing [0] depends on that.
-            bool pipeBend = rightCylinder && ((ConnectorProfileType.Round) == endConnectors[0].Shape);
-            bool pipeAccessory = rightCylinder && ((ConnectorProfileType.Rectangular) == endConnectors[0].Shape);
+            // isCableTrayOrConduit implies endConnectors has at least one element. It is only set
+            // by DetectConceptualInfo, which was given this list, so indexing [0] depends on that.
+            bool isConduit = isCableTrayOrConduit && ConnectorProfileType.Round == endConnectors[0].Shape;
+            bool isCableTray = isCableTrayOrConduit && ConnectorProfileType.Rectangular == endConnectors[0].Shape;
 
             string conceptualName = null;
             // When no conceptual name can be built, the element falls back to the generic
             // non-conceptual path with no name.
             if ((conceptualType != ConceptualType.Unknown) &&
-                !DesignInfoUtils.GetConceptualName(e, ref endConnectors, conceptualType, genericFamilyType, conceptualVariant, out conceptualName))
+                !DesignInfoUtils.GetConceptualName(e, ref endConnectors, conceptualType, sameSize, numPocs, out conceptualName))
             {
                 conceptualType = ConceptualType.Unknown;
                 conceptualName = null;
@@ -1322,7 +1322,7 @@ namespace FenraNex
 
             Transform elementTransform;
             XYZ elementScale;
-            if (!DesignInfoUtils.GetElementTransform(e, endConnectors, conceptualType, pipeAccessory, out elementTransform, out elementScale))
+            if (!DesignInfoUtils.GetElementTransform(e, endConnectors, conceptualType, isCableTray, out elementTransform, out elementScale))
             {
                 return null;
             }
@@ -1360,7 +1360,7 @@ namespace FenraNex
                         // is baked into the template name ("R x y z" in degrees) and the instance
                         // keeps only its position. Rolled and unrolled runs therefore get
                         // different templates.
-                        if (pipeAccessory)
+                        if (isCableTray)
                         {
                             XYZ euler = MathUtils.ExtractEuler(elementTransform);
                             if (!MathUtils.Eq(euler.Z, 0))
@@ -1377,7 +1377,7 @@ namespace FenraNex
                     }
                     else if (conceptualType == ConceptualType.Elbow)
                     {
-                        if (!pipeBend)
+                        if (!isConduit)
                         {
                             conceptualType = ConceptualType.Unknown;
                         }
