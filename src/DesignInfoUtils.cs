@@ -922,7 +922,7 @@ namespace FenraNex
                 {
                     // Wire derives from MEPCurve, and its connectors come from the connector
                     // manager.
-                    connectors = ((MEPCurve)(Wire)element).ConnectorManager.Connectors;
+                    connectors = ((MEPCurve)element).ConnectorManager.Connectors;
                 }
                 else if (element is MEPCurve)
                 {
@@ -1351,7 +1351,7 @@ namespace FenraNex
             // 2. process the element as specialty and category to add the group's name
             HashSet<String> groupTypeNames = new HashSet<string>();
             // Elements without a level are grouped under "Exterior".
-            string noLevelIdName = "Exterior";
+            string levelName = "Exterior";
             Level level = element.Document.GetElement(element.LevelId) as Level;
             if (element is MEPCurve)
             {
@@ -1359,7 +1359,7 @@ namespace FenraNex
             }
             if (null != level)
             {
-                noLevelIdName = level.Name;
+                levelName = level.Name;
             }
             if (null != element.Category)
             {
@@ -1368,18 +1368,18 @@ namespace FenraNex
                 if (element.Category.Name != groupName)
                 {
                     string categoryName = element.Category.Name;
-                    groupTypeNames.Add(string.Format("{0} [{1}] {2}", "General", noLevelIdName, categoryName));
+                    groupTypeNames.Add(string.Format("{0} [{1}] {2}", "General", levelName, categoryName));
                 }
             }
             if (!string.IsNullOrEmpty(specialtyName))
             {
-                groupTypeNames.Add(string.Format("{0} [{1}] {2}", specialtyName, noLevelIdName, groupName));
+                groupTypeNames.Add(string.Format("{0} [{1}] {2}", specialtyName, levelName, groupName));
             }
             // Elements with neither a specialty nor a category still get a general group for their
             // level.
             if (string.IsNullOrEmpty(specialtyName) && null == element.Category)
             {
-                groupTypeNames.Add(string.Format("{0} [{1}]", "General", noLevelIdName));
+                groupTypeNames.Add(string.Format("{0} [{1}]", "General", levelName));
             }
 
             // 3. add potential phasing information (added in Rev.1.0.0.9)
@@ -1574,8 +1574,8 @@ namespace FenraNex
                 {
                     // The grid's vertical extent, widened by a small tolerance on both sides, must
                     // include the level elevation for the grid to count on that level.
-                    if (minPoint.Z <= levelIdToElevation[id] + 9.999999747378752e-06
-                        && levelIdToElevation[id] - 9.999999747378752e-06 <= maxPoint.Z)
+                    if (minPoint.Z <= levelIdToElevation[id] + MathUtils.Epsilon
+                        && levelIdToElevation[id] - MathUtils.Epsilon <= maxPoint.Z)
                     {
                         // detect the grid distribution per level. can't do vertical grids, so be safe.
                         XYZ direction = ((Line)grid.Curve).Direction.Normalize();
@@ -2318,12 +2318,12 @@ namespace FenraNex
             if (null != override_NominalSizeName)
             {
                 string sizeString;
-                double InFeet, InMeters;
+                double sizeInFeet, sizeInMeters;
                 // A nominal size from the mapping table overrides both the text and the diameter.
                 // If the size text cannot be parsed, the diameter computed above is kept.
-                GetSizeDataFromSizeString(override_NominalSizeName, info.DiameterInMeters, out sizeString, out InFeet, out InMeters);
+                GetSizeDataFromSizeString(override_NominalSizeName, info.DiameterInMeters, out sizeString, out sizeInFeet, out sizeInMeters);
                 info.NominalSize = sizeString;
-                info.DiameterInMeters = InMeters;
+                info.DiameterInMeters = sizeInMeters;
             }
             else
             {
@@ -2381,13 +2381,13 @@ namespace FenraNex
             }
 
             // 3rd option - Inch(es)
-            double? convertedInFt;
-            MathUtils.UnitConversion.ConvertSize(dirtyName, out convertedInFt);
-            if (null == convertedInFt)
+            double? convertedInCm;
+            MathUtils.UnitConversion.ConvertSize(dirtyName, out convertedInCm);
+            if (null == convertedInCm)
             {
                 return;
             }
-            sizeInMeters = convertedInFt.Value / 100.0;
+            sizeInMeters = convertedInCm.Value / 100.0;
             sizeInFeet = MathUtils.MetersToFeet(sizeInMeters);
             fixedName = dirtyName;
         }
@@ -2542,11 +2542,11 @@ namespace FenraNex
                 }
                 if (null != connector.MEPSystem)
                 {
-                    Element preferredName = connector.Owner.Document.GetElement(connector.MEPSystem.GetTypeId());
-                    if (null != preferredName)
+                    Element systemType = connector.Owner.Document.GetElement(connector.MEPSystem.GetTypeId());
+                    if (null != systemType)
                     {
-                        name = preferredName.Name;
-                        materialFromConnection = GetParameterMaterial(preferredName);
+                        name = systemType.Name;
+                        materialFromConnection = GetParameterMaterial(systemType);
                         if (null != materialFromConnection)
                         {
                             return new Exporter.MyMaterial(propertyValue, materialFromConnection, isFlex);
@@ -2641,10 +2641,10 @@ namespace FenraNex
                     {
                         // The walk continues only through end connectors in the same system as the
                         // start connector, so the search does not jump into another network.
-                        IEnumerable<Connector> enumerable = DesignInfoUtils.GetElementPhysicalConnectors(connectors, true, systemIdFilter);
-                        if (null != enumerable)
+                        IEnumerable<Connector> physicalConnectors = DesignInfoUtils.GetElementPhysicalConnectors(connectors, true, systemIdFilter);
+                        if (null != physicalConnectors)
                         {
-                            foreach (Connector connection in enumerable)
+                            foreach (Connector connection in physicalConnectors)
                             {
                                 Material materialFromConnection = DesignInfoUtils.GetMaterialFromConnection(connection, systemIdFilter, visited);
                                 if (null != materialFromConnection)
@@ -2763,7 +2763,6 @@ namespace FenraNex
 
         private static string GetParameterValueFromTextProperty(Element e, string keyPattern)
         {
-            string resultString = null;
             try
             {
                 if (string.IsNullOrEmpty(keyPattern))
@@ -2798,7 +2797,7 @@ namespace FenraNex
             catch
             {
             }
-            return resultString;
+            return null;
         }
 
         private static string GetConnectorParameterValueFromOwnerProperty(Connector connector)
