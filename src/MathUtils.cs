@@ -360,15 +360,15 @@ namespace FenraNex
             //heading, attitude, bank 
 
             double r11 = -Math.Atan2(matrix.BasisY.X, matrix.BasisY.Y);
-            double rad1 = RadToDeg(r11);
-            double rad2;
-            double rad3;
+            double heading = RadToDeg(r11);
+            double attitude;
+            double bank;
             double c3 = Math.Cos(r11);
             double s3 = Math.Sin(r11);
             double r22 = (matrix.BasisX.X * c3) + (matrix.BasisX.Y * s3);
-            rad3 = RadToDeg(Math.Atan2((matrix.BasisZ.X * c3) + (matrix.BasisZ.Y * s3), r22));
-            rad2 = RadToDeg(SafeAsin(matrix.BasisY.Z));
-            return new XYZ(rad1, rad2, rad3);
+            bank = RadToDeg(Math.Atan2((matrix.BasisZ.X * c3) + (matrix.BasisZ.Y * s3), r22));
+            attitude = RadToDeg(SafeAsin(matrix.BasisY.Z));
+            return new XYZ(heading, attitude, bank);
         }
 
         /// <summary>
