@@ -280,7 +280,7 @@ namespace FenraNex
             return result.ElementAt(0);
         }
 
-        public static readonly Color DefaultColor = new Color((byte)127, (byte)127, (byte)127); //middle grey
+        public static readonly Color DefaultColor = new Color(127, 127, 127); //middle grey
         public const int DefaultTransparency = 0;
 
         private static void GetFaceColorOpacity(Document doc, Material geometryMaterial, Face face, out Color diffuseColor, out int opacity)
